@@ -72,7 +72,7 @@ namespace VELLERO.CommunicationGrid.xdb.Logic {
         public Configuration(Command cmd) {
             string sTmpTag = "";
             string sTmpAtt = "";
-            XmlTextReader myReader;
+            XmlTextReader myReader = null;
             Encryption encrypt;
             
             try {
@@ -212,6 +212,11 @@ namespace VELLERO.CommunicationGrid.xdb.Logic {
                 // Rethrowing keeps only the message, so the caller sees the XML or file error text
                 // but not its type or stack trace.
                 throw new Exception(e.Message);
+            }
+            finally {
+                if (myReader != null) {
+                    myReader.Close();
+                }
             }
             
             // decrypt password and user
