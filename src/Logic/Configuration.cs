@@ -90,8 +90,7 @@ namespace VELLERO.CommunicationGrid.xdb.Logic {
                 myReader.XmlResolver = null;
 
                 while (myReader.Read()) {
-                    XmlNodeType nType = myReader.NodeType;
-                    switch (nType) {
+                    switch (myReader.NodeType) {
                         case XmlNodeType.Element:
                             sTmpTag = myReader.Name;
                             // Tag and attribute names are matched without regard to case, but the
