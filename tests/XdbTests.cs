@@ -39,7 +39,7 @@ namespace VELLERO.CommunicationGrid.xdb.Tests {
         }
 
         string write(string sName, string sText) {
-            System.IO.File.WriteAllText(Path.Combine(sDir, sName), sText);
+            File.WriteAllText(Path.Combine(sDir, sName), sText);
             return sName;
         }
 
@@ -97,7 +97,7 @@ namespace VELLERO.CommunicationGrid.xdb.Tests {
             write("grid.tsv", "id\n7\n");
             var result = run("-config", config("items"), "-input", "grid.tsv", "-logfile", "xdb.log", "-verbose");
             Assert.Equal(0, result.iCode);
-            string[] sLog = System.IO.File.ReadAllLines(Path.Combine(sDir, "xdb.log"));
+            string[] sLog = File.ReadAllLines(Path.Combine(sDir, "xdb.log"));
             // start, four parameters, table and input, read, write, end
             Assert.Equal(9, sLog.Length);
             Assert.All(sLog, sLine => Assert.Contains(" NOTICE ", sLine));
@@ -150,7 +150,7 @@ namespace VELLERO.CommunicationGrid.xdb.Tests {
             var result = run("-config", config("no_such_table"), "-input", "grid.tsv", "-logfile", "xdb.log", "-verbose");
             Assert.Equal(4, result.iCode);
             Assert.Contains("no_such_table", result.sErr);
-            Assert.Contains(" ERROR 42P01", System.IO.File.ReadAllText(Path.Combine(sDir, "xdb.log")));
+            Assert.Contains(" ERROR 42P01", File.ReadAllText(Path.Combine(sDir, "xdb.log")));
         }
     }
 }
